@@ -151,7 +151,7 @@ namespace GARDENOR
                 sSA = System.IO.File.ReadAllLines(Path.GetTempPath() + "\\wikihelp.tmp");
                 if (sSA.Length > 0)
                 {
-                    sLang = sSA[0];
+                    sLang = sShortLang = sSA[0];
                 }
                 if (sSA.Length > 1)
                 {
@@ -654,7 +654,7 @@ namespace GARDENOR
             this.Controls.Add(this.lblTitle);
             this.Name = "frmHelp";
             this.ShowIcon = false;
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "Hjälp";
             this.Load += new System.EventHandler(this.frmHelp_Load);
             this.ResumeLayout(false);
