@@ -114,12 +114,13 @@ namespace HelpTests
         public void UnknownApplicationOrUnreachableSite_ShowsTheErrorAndOnlyTheRoot()
         {
             var seen = new List<string>();
-            Desktop.Modal(() => Help.ShowHelp("en", "nosuchapp", ""), form => seen.Add(form is frmHelp ? Desktop.Outline(Desktop.Tree(form).Nodes) : Desktop.MessageText(form)));
+            System.Action<Form> record = form => seen.Add(form is frmHelp ? Desktop.Outline(Desktop.Tree(form).Nodes) : Desktop.MessageText(form));
+            Desktop.Modal(() => Help.ShowHelp("en", "nosuchapp", ""), record);
             IWebProxy proxy = WebRequest.DefaultWebProxy;
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
             try
             {
-                Desktop.Modal(() => Help.ShowHelp("sv", "app", ""), form => seen.Add(form is frmHelp ? Desktop.Outline(Desktop.Tree(form).Nodes) : Desktop.MessageText(form)));
+                Desktop.Modal(() => Help.ShowHelp("sv", "app", ""), record);
             }
             finally { WebRequest.DefaultWebProxy = proxy; }
             Assert.Equal(new[]
