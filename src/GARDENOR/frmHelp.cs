@@ -102,9 +102,9 @@ namespace GARDENOR
             int h = s.Bounds.Width;
             int v = s.Bounds.Height;
 
-            // Offset by 20% and sized to 80% of the screen under the cursor. On 1920x1080 this
-            // gives (384, 216) and 1536x864.
-            Location = new System.Drawing.Point(h * 20 / 100, v * 20 / 100);
+            // Offset by 20% and sized to 80% of the screen under the cursor. On a 1920x1080 screen
+            // at (0, 0) this gives (384, 216) and 1536x864.
+            Location = new System.Drawing.Point(s.Bounds.X + h * 20 / 100, s.Bounds.Y + v * 20 / 100);
             Size = new System.Drawing.Size(h * 80 / 100, v * 80 / 100);
             sApp = Application;
             sLang = Language;
@@ -172,10 +172,10 @@ namespace GARDENOR
                 Goto(Preselected);
                 try
                 {
+                    System.IO.File.Delete(Path.GetTempPath() + "\\wikihelp.tmp");
                 }
                 catch (Exception e)
                 {
-                    System.IO.File.Delete(Path.GetTempPath() + "\\wikihelp.tmp");
                 }
             }
             if (this.WindowState == FormWindowState.Minimized) this.WindowState = FormWindowState.Normal;
@@ -389,9 +389,11 @@ namespace GARDENOR
             string res = "";
             try
             {
-                System.Net.WebClient client = new System.Net.WebClient();
-                client.Encoding = System.Text.Encoding.UTF8;
-                res = client.DownloadString(address);
+                using (System.Net.WebClient client = new System.Net.WebClient())
+                {
+                    client.Encoding = System.Text.Encoding.UTF8;
+                    res = client.DownloadString(address);
+                }
             }
             catch (System.Exception e)
             {
