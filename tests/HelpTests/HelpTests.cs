@@ -179,7 +179,6 @@ namespace HelpTests
                 Assert.Equal(FormWindowState.Normal, help.WindowState);
                 Assert.Equal(new[] { Se + "sv:app", Se + "en:app:order:new" }, Desktop.Navigated(help));
 
-                File.Delete(file);
                 help.WindowState = FormWindowState.Minimized;
                 Desktop.Settle();
                 Desktop.Post(help, showMe, 0, 0);
