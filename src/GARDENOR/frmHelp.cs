@@ -281,8 +281,7 @@ namespace GARDENOR
                 {
                     doadd = doadd.Parent;
                 }
-                string szTitle = title;
-                TreeNode dirnode = doadd.Nodes.Add(szTitle);
+                TreeNode dirnode = doadd.Nodes.Add(title);
                 dirnode.ImageIndex = 1;
                 dirnode.SelectedImageIndex = 2;
                 HelpInfo hi;
@@ -525,8 +524,7 @@ namespace GARDENOR
                     HelpInfo hi = (HelpInfo)tn.Tag;
                     if (hi.Tag.ToLower() == Find.ToLower())
                     {
-                        string page = hi.RealName;
-                        webBrowser1.Navigate(new Uri(page));
+                        webBrowser1.Navigate(new Uri(hi.RealName));
                         tvHelpItems.SelectedNode = tn;
                         return;
                     }
@@ -547,8 +545,7 @@ namespace GARDENOR
                     if (helptype == HelpTypes.Local)
                     {
                         HelpInfo hi = (HelpInfo)e.Node.Tag;
-                        string page = hi.RealName;
-                        webBrowser1.Navigate(new Uri(page));
+                        webBrowser1.Navigate(new Uri(hi.RealName));
                     }
                     else
                     {
