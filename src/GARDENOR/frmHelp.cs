@@ -370,11 +370,11 @@ namespace GARDENOR
                 {
                     if (bNoLang)
                     {
-                        p = sDocPath + "/doku.php?id=" + sLeader + sApp ?? "";
+                        p = sDocPath + "/doku.php?id=" + sLeader + sApp;
                     }
                     else
                     {
-                        p = sDocPath + "/doku.php?id=" + sLeader + sShortLang + ":" + sApp ?? "";
+                        p = sDocPath + "/doku.php?id=" + sLeader + sShortLang + ":" + sApp;
                     }
                     webBrowser1.Navigate(new Uri(p));
                 }
@@ -435,11 +435,11 @@ namespace GARDENOR
             string res;
             if (bNoLang)
             {
-                res = DownloadString(sDocPath + "/doku.php?id=" + sLeader + sApp ?? "");
+                res = DownloadString(sDocPath + "/doku.php?id=" + sLeader + sApp);
             }
             else
             {
-                res = DownloadString(sDocPath + "/doku.php?id=" + sLeader + sShortLang + ":" + sApp ?? "");
+                res = DownloadString(sDocPath + "/doku.php?id=" + sLeader + sShortLang + ":" + sApp);
                 if (res == "")
                 {
                     // The tree keeps only the root node.
