@@ -99,13 +99,13 @@ namespace GARDENOR
 
             Screen s = Screen.FromPoint(Cursor.Position);
 
-            int h = s.Bounds.Width;
-            int v = s.Bounds.Height;
+            int width = s.Bounds.Width;
+            int height = s.Bounds.Height;
 
             // Offset by 20% and sized to 80% of the screen under the cursor. On a 1920x1080 screen
             // at (0, 0) this gives (384, 216) and 1536x864.
-            Location = new System.Drawing.Point(s.Bounds.X + h * 20 / 100, s.Bounds.Y + v * 20 / 100);
-            Size = new System.Drawing.Size(h * 80 / 100, v * 80 / 100);
+            Location = new System.Drawing.Point(s.Bounds.X + width * 20 / 100, s.Bounds.Y + height * 20 / 100);
+            Size = new System.Drawing.Size(width * 80 / 100, height * 80 / 100);
             sApp = Application;
             sLang = Language;
             // frmHelp_Load turns an empty value or "Svenska" into "sv". Other values go into page
@@ -144,30 +144,30 @@ namespace GARDENOR
         #region Privata metoder
         private void ShowMe()
         {
-            String[] sSA;
+            String[] lines;
 
             if (System.IO.File.Exists(Path.GetTempPath() + "\\wikihelp.tmp"))
             {
-                sSA = System.IO.File.ReadAllLines(Path.GetTempPath() + "\\wikihelp.tmp");
-                if (sSA.Length > 0)
+                lines = System.IO.File.ReadAllLines(Path.GetTempPath() + "\\wikihelp.tmp");
+                if (lines.Length > 0)
                 {
-                    sLang = sShortLang = sSA[0];
+                    sLang = sShortLang = lines[0];
                 }
-                if (sSA.Length > 1)
+                if (lines.Length > 1)
                 {
-                    sApp = sSA[1];
+                    sApp = lines[1];
                 }
-                if (sSA.Length > 2)
+                if (lines.Length > 2)
                 {
-                    Preselected = sSA[2];
+                    Preselected = lines[2];
                 }
-                if (sSA.Length > 3)
+                if (lines.Length > 3)
                 {
-                    Preselected = Preselected + ":" + sSA[3];
+                    Preselected = Preselected + ":" + lines[3];
                 }
-                if (sSA.Length > 4)
+                if (lines.Length > 4)
                 {
-                    Preselected = Preselected + ":" + sSA[4];
+                    Preselected = Preselected + ":" + lines[4];
                 }
                 Goto(Preselected);
                 try
